@@ -16,7 +16,7 @@ namespace CopyDb
         {
             if (args.Length == 1)
             {
-                System.Console.WriteLine(string.Format("USAGE: COPYDB /SERVER:{{server}} /PORT:{{port}} /ROWCOUNTSONLY:{{true|false}} /CONVERTCHARSETCOLLATION:{{charset@collation}} /DATABASE:{{databasename}} /USER:{{username}} /PASSWORD:{{password}} /PATHSCHEMAFILE:{{pathschemafilename}} /PATHIDB:{{pathibdfiles}} /MODE:{{LIVE|TEST}} /DATABASEDIRECTORY:{{path}}"));
+                System.Console.WriteLine(string.Format("USAGE: COPYDB /SERVER:{{server}} /PORT:{{port}} /ROWCOUNTSONLY:{{true|false}} /CONVERTCHARSETCOLLATION:{{charset@collation}} /DATABASE:{{databasename}} /USER:{{username}} /PASSWORD:{{password}} /PATHSCHEMAFILE:{{pathschemafilename}} /PATHIBD:{{pathibdfiles}} /MODE:{{LIVE|TEST}} /DATABASEDIRECTORY:{{path}}"));
                 return;
             }
 
