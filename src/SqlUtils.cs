@@ -22,6 +22,7 @@ namespace CopyDb
 
                 StringBuilder sb = new StringBuilder();
                 sb.Append("server=").Append(datasource).Append("; ");
+                sb.Append("port=").Append(port).Append("; ");
                 sb.Append("user id=").Append(username).Append("; ");
                 sb.Append("password=").Append(password).Append("; ");
                 sb.Append("database=").Append(database).Append("; ");
