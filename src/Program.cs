@@ -339,8 +339,8 @@ namespace CopyDb
                 int rowsEffected = 0;
                 // The file name is the table name plus .ibd, so the source file must be named
                 // exactly like the table in the dump.
-                readPath = config.PathIbd + "\\" + schema.TableName + ".ibd";
-                writePath = config.DatabaseDirectory + "\\" + schema.TableName + ".ibd";
+                readPath = Path.Combine(config.PathIbd, schema.TableName + ".ibd");
+                writePath = Path.Combine(config.DatabaseDirectory, schema.TableName + ".ibd");
                 transaction = sqlConnection.BeginTransaction(IsolationLevel.RepeatableRead, "");
 
                 sb = new StringBuilder();
@@ -453,7 +453,7 @@ namespace CopyDb
             String path = null;
             foreach (Schema schema in schemas)
             {
-                path = config.PathIbd + "\\" + schema.TableName + Constants.IBD_EXTENSION;
+                path = Path.Combine(config.PathIbd, schema.TableName + Constants.IBD_EXTENSION);
                 Console.Write(String.Format("{0}", path));
                 if (!File.Exists(path))
                 {
