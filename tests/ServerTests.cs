@@ -98,6 +98,18 @@ namespace CopyDb.Tests
             return new[] { "/SERVER:127.0.0.1", "/PORT:" + Port, "/DATABASE:" + database, "/USER:root", "/PASSWORD:" + Password, "/PATHSCHEMAFILE:" + schemaFile }.Concat(more).ToArray();
         }
 
+        /// <summary>
+        /// Makes the source and its exported .ibd files and an empty target, and returns the
+        /// arguments of an import of the source's files into the target's own folder.
+        /// </summary>
+        static string[] ImportArgs(string source, string target, string mode, out string ibd)
+        {
+            string schemaFile = CreateSource(source);
+            ibd = Export(source);
+            Execute("", "DROP DATABASE IF EXISTS `" + target + "`; CREATE DATABASE `" + target + "`");
+            return Args(target, schemaFile, "/PATHIBD:" + ibd, "/MODE:" + mode, "/DATABASEDIRECTORY:" + Path.Combine(DataDir, target));
+        }
+
         [Fact]
         public void RowCountsOnly()
         {
@@ -135,10 +147,7 @@ namespace CopyDb.Tests
         [Fact]
         public void ImportCheckFindsEachFile()
         {
-            string schemaFile = CreateSource("checksource");
-            string ibd = Export("checksource");
-            Execute("", "DROP DATABASE IF EXISTS checktarget; CREATE DATABASE checktarget");
-            string[] args = Args("checktarget", schemaFile, "/PATHIBD:" + ibd, "/MODE:TEST", "/DATABASEDIRECTORY:" + Path.Combine(DataDir, "checktarget"));
+            string[] args = ImportArgs("checksource", "checktarget", "TEST", out string ibd);
 
             string output = Cli.Run("", args);
             Assert.Contains(Path.Combine(ibd, "parent.ibd") + "...Verified", output);
@@ -156,10 +165,7 @@ namespace CopyDb.Tests
         [Fact]
         public void ImportLive()
         {
-            string schemaFile = CreateSource("livesource");
-            string ibd = Export("livesource");
-            Execute("", "DROP DATABASE IF EXISTS livetarget; CREATE DATABASE livetarget");
-            string[] args = Args("livetarget", schemaFile, "/PATHIBD:" + ibd, "/MODE:LIVE", "/DATABASEDIRECTORY:" + Path.Combine(DataDir, "livetarget"));
+            string[] args = ImportArgs("livesource", "livetarget", "LIVE", out _);
 
             string output = Cli.Run("n\n", args);
             Assert.Contains("Cancelled", output);
