@@ -21,12 +21,10 @@ namespace CopyDb.Tests
 
         static MySqlConnection Connect(string database)
         {
-            MySqlConnection connection = new MySqlConnection("server=127.0.0.1;port=" + Port + ";user id=root;password=" + Password + ";database=" + database + ";SslMode=None");
-            connection.Open();
-            return connection;
+            return SqlUtils.CreateMySqlConnection("127.0.0.1", Port, database, "root", Password);
         }
 
-        static MySqlCommand Command(MySqlConnection connection, string sql, object[] values)
+        static MySqlCommand Command(MySqlConnection connection, string sql, params object[] values)
         {
             MySqlCommand command = new MySqlCommand(sql, connection);
             for (int i = 0; i < values.Length; i++)
@@ -86,10 +84,10 @@ namespace CopyDb.Tests
         {
             string directory = Directory.CreateTempSubdirectory().FullName;
             using MySqlConnection connection = Connect(database);
-            Command(connection, "FLUSH TABLES child, parent FOR EXPORT", new object[0]).ExecuteNonQuery();
+            Command(connection, "FLUSH TABLES child, parent FOR EXPORT").ExecuteNonQuery();
             foreach (string table in new[] { "child", "parent" })
                 File.Copy(Path.Combine(DataDir, database, table + ".ibd"), Path.Combine(directory, table + ".ibd"));
-            Command(connection, "UNLOCK TABLES", new object[0]).ExecuteNonQuery();
+            Command(connection, "UNLOCK TABLES").ExecuteNonQuery();
             return directory;
         }
 
