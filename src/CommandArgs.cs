@@ -122,7 +122,7 @@ namespace CopyDb
 
             try
             {
-                // The fallback is used only when the name is absent.
+                // The fallback is used when the name is absent or its value cannot be converted.
                 if (!Contains(name))
                     value = coalesce;
                 else
@@ -130,7 +130,7 @@ namespace CopyDb
             }
             catch
             {
-                value = default(T);
+                value = coalesce;
             }
             return value;
         }

@@ -1,7 +1,9 @@
 using MySql.Data.MySqlClient;
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace CopyDb
@@ -227,10 +229,10 @@ namespace CopyDb
                 StringBuilder sb = new StringBuilder();
                 sb.Append("SHOW FULL COLUMNS FROM ").Append(QuoteName(tableName)).Append(" ;");
                 sqlCommand = sqlConnection.CreateCommand();
-                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 String strSql = sb.ToString();
                 System.Console.WriteLine(string.Format("{0}", strSql));
                 sqlCommand = new MySqlCommand(strSql, sqlConnection);
+                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 reader = sqlCommand.ExecuteReader();
                 while (reader.Read())
                 {
@@ -244,7 +246,7 @@ namespace CopyDb
                     // checked.
                     if (!dataType.StartsWith("varchar"))
                         continue;
-                    if (!collation.Equals(config.Collation))
+                    if (!collation.Equals(config.Collation.ToLower()))
                         ok = false;
                 }
                 reader.Close();
@@ -287,9 +289,9 @@ namespace CopyDb
                     StringBuilder sb = new StringBuilder();
                     sb.Append("SELECT COUNT(*) FROM ").Append(QuoteName(schema.TableName)).Append(" ;");
                     sqlCommand = sqlConnection.CreateCommand();
-                    sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                     String strSql = sb.ToString();
                     sqlCommand = new MySqlCommand(strSql, sqlConnection);
+                    sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                     reader = sqlCommand.ExecuteReader();
                     while (reader.Read())
                     {
@@ -346,20 +348,20 @@ namespace CopyDb
                 sb = new StringBuilder();
                 sb.Append("DROP TABLE IF EXISTS ").Append(QuoteName(schema.TableName)).Append(";");
                 sqlCommand = sqlConnection.CreateCommand();
-                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 strSqlCommand = sb.ToString();
                 System.Console.WriteLine(string.Format("{0}", strSqlCommand));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
+                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
                 sqlCommand = sqlConnection.CreateCommand();
-                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
-                // The CREATE TABLE text is sent without its FOREIGN KEY line. That line is added
+                // The CREATE TABLE text is sent without its FOREIGN KEY lines. They are added
                 // after the data is imported.
                 strSqlCommand = Utility.ListToString(schema.SchemaLines, ' ');
                 System.Console.WriteLine(string.Format("{0}", schema.SchemaLines[0]));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
+                sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 rowsEffected = sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
@@ -475,8 +477,8 @@ namespace CopyDb
             Schemas schemas = new Schemas();
             try
             {
-                FileStream fileStream = new FileStream(config.PathSchemaFileName, FileMode.Open);
-                StreamReader reader = new StreamReader(fileStream);
+                using FileStream fileStream = new FileStream(config.PathSchemaFileName, FileMode.Open, FileAccess.Read);
+                using StreamReader reader = new StreamReader(fileStream);
                 String line = null;
                 bool inCreateTable = false;
                 Schema schema = null;
@@ -494,11 +496,12 @@ namespace CopyDb
                     }
                     if (inCreateTable)
                     {
-                        // The FOREIGN KEY line is kept apart and left out of SchemaLines, so the
-                        // table can be created before the table it references.
+                        // FOREIGN KEY lines are kept apart and left out of SchemaLines, so the
+                        // table can be created before the tables they reference. A later line is
+                        // joined with ADD, and the comma ending the earlier one separates the two.
                         if (line.Contains("FOREIGN KEY"))
                         {
-                            schema.ForeignKeyConstraint = line;
+                            schema.ForeignKeyConstraint = schema.HasForeignKey ? schema.ForeignKeyConstraint + " ADD " + line : line;
                             schema.HasForeignKey = true;
                             String[] items = line.Split(new char[] { ' ' });
                             schema.ForeignKeyTable = GetForeignKeyTable(items);
@@ -552,17 +555,19 @@ namespace CopyDb
 
 
         /// <summary>
-        /// Reorders the list in place so that each table with a foreign key comes after the table
+        /// Reorders the list in place so that each table with a foreign key comes after the tables
         /// it references.
         /// </summary>
         private static Schemas OrderSchemas(Schemas schemas)
         {
+            // Each order reached by a swap. Foreign keys that form a cycle bring an order back.
+            HashSet<string> orders = new HashSet<string>();
             for (int i = 0; i < schemas.Count; i++)
             {
                 Schema schema = schemas[i];
                 if (schema.HasForeignKey)
                 {
-                    int foreignKeyIndex = FindSchemaLocation(schemas, schema.ForeignKeyTable);
+                    int foreignKeyIndex = FindForeignKeyLocation(schemas, schema);
                     if (-1 == foreignKeyIndex)
                     {
                         System.Console.WriteLine(String.Format("Cannot locate schema {0}", schema.ForeignKeyTable));
@@ -575,6 +580,11 @@ namespace CopyDb
                         continue;
 
                     SwapSchemaPositions(schemas, i, foreignKeyIndex);
+                    if (!orders.Add(String.Join(",", schemas.Select(s => s.TableName))))
+                    {
+                        System.Console.WriteLine(String.Format("Cannot order schema {0}, its foreign keys form a cycle", schema.TableName));
+                        return schemas;
+                    }
                     // After a swap, the scan restarts from 0, because the move can break the order
                     // of tables already passed.
                     i = -1;
@@ -599,6 +609,22 @@ namespace CopyDb
                 }
             }
             return -1;
+        }
+
+        /// <summary>
+        /// Returns the last place in the list of the tables that the schema's foreign keys
+        /// reference, or -1 when one of them is not in the list.
+        /// </summary>
+        private static int FindForeignKeyLocation(Schemas schemas, Schema schema)
+        {
+            int location = -1;
+            foreach (String constraint in schema.ForeignKeyConstraint.Split(" ADD "))
+            {
+                int index = FindSchemaLocation(schemas, GetForeignKeyTable(constraint.Split(new char[] { ' ' })));
+                if (-1 == index) return -1;
+                location = Math.Max(location, index);
+            }
+            return location;
         }
 
         /// <summary>
@@ -649,10 +675,10 @@ namespace CopyDb
             {
                 // The value has the form "charset@collation", for example
                 // "utf8mb4@utf8mb4_unicode_ci". The part before '@' is the character set and the
-                // part after is the collation.
+                // part after is the collation, which stays empty without '@'.
                 String[] characterSetCollation = commandArgs.Get<String>("CONVERTCHARSETCOLLATION").Split(new char[] { '@' });
                 config.CharacterSet = characterSetCollation[0];
-                config.Collation = characterSetCollation[1];
+                config.Collation = characterSetCollation.Length > 1 ? characterSetCollation[1] : null;
             }
 
             return config;

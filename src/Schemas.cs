@@ -40,8 +40,8 @@ namespace CopyDb
         /// <returns></returns>
         public List<string> SchemaLines { get; set; }
         /// <summary>
-        /// Only one foreign key is kept per table. A later FOREIGN KEY line replaces an earlier
-        /// one.
+        /// ForeignKeyConstraint keeps every FOREIGN KEY line of the table, joined with ADD.
+        /// ForeignKeyTable names the table that the last one references.
         /// </summary>
         public string TableName { get; set; }
         public bool HasForeignKey { get; set; }

@@ -149,8 +149,8 @@ namespace CopyDb
         }
 
         /// <summary>
-        /// Each single quote is doubled, so O'Brien becomes O''Brien. Surrounding quotes are not
-        /// added, and a null value throws.
+        /// Each single quote and each backslash is doubled, so O'Brien becomes O''Brien and C:\ becomes
+        /// C:\\. Surrounding quotes are not added, and a null value throws.
         /// </summary>
         public static string SqlString(string value)
         {
@@ -158,8 +158,9 @@ namespace CopyDb
             foreach (char ch in value)
             {
                 sb.Append(ch);
-                if (ch == '\'')
-                    sb.Append("'");
+                // MySQL reads a backslash in a literal as an escape, so it is doubled too.
+                if (ch == '\'' || ch == '\\')
+                    sb.Append(ch);
             }
             return sb.ToString();
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 // Console is process-wide, so tests that swap its streams run one at a time.
@@ -34,7 +35,7 @@ namespace CopyDb.Tests
         }
 
         /// <summary>
-        /// A dump in mysqldump's form whose child table comes before the parent it references.
+        /// A dump in mysqldump's form whose child table comes before the two parents it references.
         /// </summary>
         public static string SchemaFile()
         {
@@ -43,11 +44,19 @@ namespace CopyDb.Tests
 CREATE TABLE `child` (
   `parent_id` int(11) NOT NULL,
   `id` int(11) NOT NULL,
+  `zone_id` int(11) NOT NULL,
   PRIMARY KEY (`parent_id`,`id`),
+  KEY `zone_id` (`zone_id`),
+  CONSTRAINT `child_ibfk_1` FOREIGN KEY (`zone_id`) REFERENCES `zone` (`id`),
   CONSTRAINT `child_parent` FOREIGN KEY (`parent_id`) REFERENCES `parent` (`id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=latin1;
 DROP TABLE IF EXISTS `parent`;
 CREATE TABLE `parent` (
+  `id` int(11) NOT NULL,
+  PRIMARY KEY (`id`)
+) ENGINE=InnoDB DEFAULT CHARSET=latin1;
+DROP TABLE IF EXISTS `zone`;
+CREATE TABLE `zone` (
   `id` int(11) NOT NULL,
   PRIMARY KEY (`id`)
 ) ENGINE=InnoDB DEFAULT CHARSET=latin1;
@@ -86,9 +95,18 @@ CREATE TABLE `parent` (
         public void SchemaListsReferencedTableFirst()
         {
             string output = Cli.Run("", Args(Cli.SchemaFile()));
-            Assert.Contains("S C H E M A ***********" + Environment.NewLine + "1)parent" + Environment.NewLine + "2)child" + Environment.NewLine, output);
+            Assert.Contains("S C H E M A ***********" + Environment.NewLine + "1)zone" + Environment.NewLine + "2)parent" + Environment.NewLine + "3)child" + Environment.NewLine, output);
             Assert.Contains("Encountered Exception", output);
             Assert.DoesNotContain("Database connection verified.", output);
+
+            // Tables that reference each other have no such order: the listing still ends.
+            string cycle = Path.GetTempFileName();
+            File.WriteAllText(cycle, "CREATE TABLE `a` (\n  `id` int(11) NOT NULL,\n  PRIMARY KEY (`id`),\n  CONSTRAINT `a_b` FOREIGN KEY (`id`) REFERENCES `b` (`id`)\n) ENGINE=InnoDB;\n"
+                + "CREATE TABLE `b` (\n  `id` int(11) NOT NULL,\n  PRIMARY KEY (`id`),\n  CONSTRAINT `b_a` FOREIGN KEY (`id`) REFERENCES `a` (`id`)\n) ENGINE=InnoDB;\n");
+            Task<string> run = Task.Run(() => Cli.Run("", Args(cycle)));
+            Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "ordering a cycle did not end");
+            Assert.Contains("Cannot order schema", run.Result);
+            Assert.Contains("S C H E M A", run.Result);
         }
 
         [Fact]
@@ -116,6 +134,7 @@ CREATE TABLE `parent` (
             Assert.Equal("a=1|b=2", collection.ToString());
             Assert.Equal("2", collection.ToDictionary()["b"].Value);
             Assert.Equal("('O''x')", SqlUtils.CreateInClause(new List<string> { "O'x", "O'x" }));
+            Assert.Equal(@"('C:\\')", SqlUtils.CreateInClause(new List<string> { @"C:\" }));
         }
     }
 }

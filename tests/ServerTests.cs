@@ -58,17 +58,20 @@ namespace CopyDb.Tests
         }
 
         /// <summary>
-        /// Makes a source database of a parent and a child that references it, and returns its
-        /// dump from mariadb-dump --no-data. child's primary key starts with its foreign-key
-        /// column, so it has no secondary index and imports without a .cfg file.
+        /// Makes a source database of a parent, a zone and a child that references both, and
+        /// returns its dump from mariadb-dump --no-data. child's primary key starts with its
+        /// foreign-key column, so it has no secondary index and imports without a .cfg file.
         /// </summary>
         static string CreateSource(string database)
         {
             Execute("", "DROP DATABASE IF EXISTS `" + database + "`; CREATE DATABASE `" + database + "` CHARACTER SET latin1");
             Execute(database, "CREATE TABLE parent (id INT PRIMARY KEY, name VARCHAR(50)) ENGINE=InnoDB;"
+                + "CREATE TABLE zone (id INT PRIMARY KEY, name VARCHAR(50)) ENGINE=InnoDB;"
                 + "CREATE TABLE child (parent_id INT, id INT, note VARCHAR(50), PRIMARY KEY (parent_id, id),"
-                + " CONSTRAINT child_parent FOREIGN KEY (parent_id) REFERENCES parent (id)) ENGINE=InnoDB");
+                + " CONSTRAINT child_parent FOREIGN KEY (parent_id) REFERENCES parent (id),"
+                + " CONSTRAINT child_zone FOREIGN KEY (parent_id) REFERENCES zone (id)) ENGINE=InnoDB");
             Execute(database, "INSERT INTO parent VALUES (1, @p0), (2, @p1), (3, @p2)", "one", "two", "three");
+            Execute(database, "INSERT INTO zone VALUES (1, @p0), (2, @p1), (3, @p2)", "north", "south", "east");
             Execute(database, "INSERT INTO child VALUES (1, 1, @p0), (1, 2, @p1), (2, 1, @p2), (3, 1, @p3)", "a", "b", "c", "d");
             string dump = Path.Combine(Path.GetTempPath(), database + ".sql");
             Process process = Process.Start("mariadb-dump", new[] { "--no-data", "-h127.0.0.1", "-P" + Port, "-uroot", "-p" + Password, "--result-file=" + dump, database });
@@ -84,8 +87,8 @@ namespace CopyDb.Tests
         {
             string directory = Directory.CreateTempSubdirectory().FullName;
             using MySqlConnection connection = Connect(database);
-            Command(connection, "FLUSH TABLES child, parent FOR EXPORT").ExecuteNonQuery();
-            foreach (string table in new[] { "child", "parent" })
+            Command(connection, "FLUSH TABLES child, parent, zone FOR EXPORT").ExecuteNonQuery();
+            foreach (string table in new[] { "child", "parent", "zone" })
                 File.Copy(Path.Combine(DataDir, database, table + ".ibd"), Path.Combine(directory, table + ".ibd"));
             Command(connection, "UNLOCK TABLES").ExecuteNonQuery();
             return directory;
@@ -137,7 +140,7 @@ namespace CopyDb.Tests
             Assert.Equal("latin1_swedish_ci,;", Query("", collations, "convert"));
 
             output = Cli.Run("y\n", args);
-            Assert.Equal(2, output.Split(Environment.NewLine).Count(line => line == "VERIFIED"));
+            Assert.Equal(3, output.Split(Environment.NewLine).Count(line => line == "VERIFIED"));
             Assert.Contains("parent,3" + Environment.NewLine + "child,4" + Environment.NewLine + "Done.", output);
             Assert.Equal("utf8mb4_unicode_ci,;", Query("", collations, "convert"));
         }
@@ -171,12 +174,14 @@ namespace CopyDb.Tests
 
             output = Cli.Run("y\n", args);
             Assert.Contains("Done.", output);
-            foreach (string table in new[] { "parent", "child" })
+            foreach (string table in new[] { "parent", "zone", "child" })
             {
                 string rows = "SELECT * FROM " + table + " ORDER BY 1, 2";
                 Assert.Equal(Query("livesource", rows), Query("livetarget", rows));
             }
-            Assert.Contains("FOREIGN KEY (`parent_id`) REFERENCES `parent` (`id`)", Query("livetarget", "SHOW CREATE TABLE child"));
+            string create = Query("livetarget", "SHOW CREATE TABLE child");
+            Assert.Contains("FOREIGN KEY (`parent_id`) REFERENCES `parent` (`id`)", create);
+            Assert.Contains("FOREIGN KEY (`parent_id`) REFERENCES `zone` (`id`)", create);
         }
     }
 }
