@@ -341,8 +341,8 @@ namespace CopyDb
                 int rowsEffected = 0;
                 // The file name is the table name plus .ibd, so the source file must be named
                 // exactly like the table in the dump.
-                readPath = Path.Combine(config.PathIbd, schema.TableName + ".ibd");
-                writePath = Path.Combine(config.DatabaseDirectory, schema.TableName + ".ibd");
+                readPath = Path.Combine(config.PathIbd, schema.TableName + Constants.IBD_EXTENSION);
+                writePath = Path.Combine(config.DatabaseDirectory, schema.TableName + Constants.IBD_EXTENSION);
                 transaction = sqlConnection.BeginTransaction(IsolationLevel.RepeatableRead, "");
 
                 sb = new StringBuilder();

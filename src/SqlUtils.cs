@@ -30,7 +30,7 @@ namespace CopyDb
                 sb.Append("pooling=").Append("true").Append(";");
                 sb.Append("allow user variables=").Append("true").Append("; ");
                 // Both timeouts are in seconds, so 300 allows five minutes.
-                sb.Append("default command timeout=").Append("300").Append("; ");
+                sb.Append("default command timeout=").Append(COMMAND_TIMEOUT).Append("; ");
                 sb.Append("connect timeout=").Append("300").Append(" ");
                 connstring = sb.ToString();
 
