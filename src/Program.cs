@@ -113,7 +113,7 @@ namespace CopyDb
 
             Console.WriteLine("*********** V E R I F Y I N G  I D B F I L E S  ***********");
 
-            if (!VerifyIdbFiles(schemas, config))
+            if (!VerifyIbdFiles(schemas, config))
             {
                 Console.WriteLine("Unable to verify IDBFiles");
                 return;
@@ -159,7 +159,7 @@ namespace CopyDb
         private static void ConvertSchema(Schemas schemas, Config config, MySqlConnection sqlConnection)
         {
             MySqlCommand sqlCommand = null;
-            String strSqlCommand = "SET foreign_key_checks =1;";
+            String strTurnOnFk = "SET foreign_key_checks =1;";
             try
             {
                 // Foreign key checks are switched off for this session. This lets tables linked by
@@ -196,9 +196,9 @@ namespace CopyDb
                 }
 
                 // Reset foreing key checks to 1
-                System.Console.WriteLine(string.Format("{0}", strSqlCommand));
+                System.Console.WriteLine(string.Format("{0}", strTurnOnFk));
                 Console.WriteLine("");
-                sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection);
+                sqlCommand = new MySqlCommand(strTurnOnFk, sqlConnection);
                 sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
@@ -338,7 +338,7 @@ namespace CopyDb
                 MySqlCommand sqlCommand = null;
                 String strSqlCommand = null;
                 StringBuilder sb = null;
-                int rowsEffected = 0;
+                int rowsAffected = 0;
                 // The file name is the table name plus .ibd, so the source file must be named
                 // exactly like the table in the dump.
                 readPath = Path.Combine(config.PathIbd, schema.TableName + Constants.IBD_EXTENSION);
@@ -362,7 +362,7 @@ namespace CopyDb
                 System.Console.WriteLine(string.Format("{0}", schema.SchemaLines[0]));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
                 sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
-                rowsEffected = sqlCommand.ExecuteNonQuery();
+                rowsAffected = sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
                 sb = new StringBuilder();
@@ -373,7 +373,7 @@ namespace CopyDb
                 System.Console.WriteLine(string.Format("{0}", strSqlCommand));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
                 sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
-                rowsEffected = sqlCommand.ExecuteNonQuery();
+                rowsAffected = sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
                 System.Console.WriteLine(string.Format("Copy file {0} -> {1}", readPath, writePath));
@@ -449,7 +449,7 @@ namespace CopyDb
         /// Checks every table rather than stopping at the first missing file, so all missing files
         /// are listed in one run.
         /// </summary>
-        private static bool VerifyIdbFiles(Schemas schemas, Config config)
+        private static bool VerifyIbdFiles(Schemas schemas, Config config)
         {
             Boolean verified = true;
             String path = null;
