@@ -1,4 +1,3 @@
-using CopyDb;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -62,8 +62,7 @@ namespace CopyDb
                 Console.WriteLine(String.Format("Encountered Exception: {0}", exception.ToString()));
                 return;
             }
-            System.Data.ConnectionState state = sqlConnection.State;
-            if (!state.Equals(ConnectionState.Open))
+            if (!sqlConnection.State.Equals(ConnectionState.Open))
             {
                 Console.WriteLine(String.Format("Unable to connect to databse {0}", config.Database));
                 return;
@@ -228,7 +227,6 @@ namespace CopyDb
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append("SHOW FULL COLUMNS FROM ").Append(QuoteName(tableName)).Append(" ;");
-                sqlCommand = sqlConnection.CreateCommand();
                 String strSql = sb.ToString();
                 System.Console.WriteLine(string.Format("{0}", strSql));
                 sqlCommand = new MySqlCommand(strSql, sqlConnection);
@@ -288,7 +286,6 @@ namespace CopyDb
                 {
                     StringBuilder sb = new StringBuilder();
                     sb.Append("SELECT COUNT(*) FROM ").Append(QuoteName(schema.TableName)).Append(" ;");
-                    sqlCommand = sqlConnection.CreateCommand();
                     String strSql = sb.ToString();
                     sqlCommand = new MySqlCommand(strSql, sqlConnection);
                     sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
@@ -347,7 +344,6 @@ namespace CopyDb
 
                 sb = new StringBuilder();
                 sb.Append("DROP TABLE IF EXISTS ").Append(QuoteName(schema.TableName)).Append(";");
-                sqlCommand = sqlConnection.CreateCommand();
                 strSqlCommand = sb.ToString();
                 System.Console.WriteLine(string.Format("{0}", strSqlCommand));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
@@ -355,7 +351,6 @@ namespace CopyDb
                 sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
-                sqlCommand = sqlConnection.CreateCommand();
                 // The CREATE TABLE text is sent without its FOREIGN KEY lines. They are added
                 // after the data is imported.
                 strSqlCommand = Utility.ListToString(schema.SchemaLines, ' ');
