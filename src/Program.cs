@@ -335,7 +335,6 @@ namespace CopyDb
                 MySqlCommand sqlCommand = null;
                 String strSqlCommand = null;
                 StringBuilder sb = null;
-                int rowsAffected = 0;
                 // The file name is the table name plus .ibd, so the source file must be named
                 // exactly like the table in the dump.
                 readPath = Path.Combine(config.PathIbd, schema.TableName + Constants.IBD_EXTENSION);
@@ -357,7 +356,7 @@ namespace CopyDb
                 System.Console.WriteLine(string.Format("{0}", schema.SchemaLines[0]));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
                 sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
-                rowsAffected = sqlCommand.ExecuteNonQuery();
+                sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
                 sb = new StringBuilder();
@@ -368,7 +367,7 @@ namespace CopyDb
                 System.Console.WriteLine(string.Format("{0}", strSqlCommand));
                 sqlCommand = new MySqlCommand(strSqlCommand, sqlConnection, transaction);
                 sqlCommand.CommandTimeout = Constants.COMMAND_TIMEOUT;
-                rowsAffected = sqlCommand.ExecuteNonQuery();
+                sqlCommand.ExecuteNonQuery();
                 sqlCommand.Dispose();
 
                 System.Console.WriteLine(string.Format("Copy file {0} -> {1}", readPath, writePath));
